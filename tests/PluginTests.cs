@@ -100,7 +100,7 @@ public class PluginTests : ILog, IOperationService
         logger.Verbose("V");
         logger.Debug("D");
         logger.Fatal(error, "F");
-        Assert.Equal(new[] { "Error: E / boom", "Error: E", "Info: I", "Warn: W", "Warn: V", "Warn: D", "Warn: F" }, _log);
+        Assert.Equal(new[] { "Error: E / boom", "Error: E", "Info: I", "Warn: W", "Warn: V", "Warn: D", "Error: F / boom" }, _log);
     }
 
     [Fact]

@@ -20,13 +20,13 @@ namespace Plugin.LogEventSinks
         public void Emit(LogEvent logEvent)
         {
             var message = logEvent.RenderMessage(_formatProvider);
-            // Only Error events pass their exception along; for other levels the exception is
+            // Only Error and Fatal events pass their exception along; for other levels the exception is
             // dropped.
-            if (logEvent.Level == LogEventLevel.Error && logEvent.Exception != null)
+            if (logEvent.Level >= LogEventLevel.Error && logEvent.Exception != null)
             {
                 PluginContext.Log.Error(message, logEvent.Exception);
             }
-            else if (logEvent.Level == LogEventLevel.Error)
+            else if (logEvent.Level >= LogEventLevel.Error)
             {
                 PluginContext.Log.Error(message);
             }
@@ -36,7 +36,7 @@ namespace Plugin.LogEventSinks
             }
             else
             {
-                // Verbose, Debug, Warning and Fatal all end up here as warnings.
+                // Verbose, Debug and Warning all end up here as warnings.
                 PluginContext.Log.Warn(message);
             }
         }
